@@ -1,8 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using AlviVik.XAMLUtilities;
-using AlviVik.Frameworks;
-using AlviVik.Frameworks.Utilities;
 using D20RulesEngine;
 
 namespace RulesEngineCommon

@@ -157,7 +157,7 @@ namespace RulesEngineCommon
 
         protected ObservableListView CreateItemsView()
         {
-            return new ObservableListView(Items);
+            return new ObservableListView(Items) { Filter = i => Filter((LootItem)i) };
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
-using AlviVik.Frameworks;
 using D20RulesEngine;
-using AlviVik.Frameworks.Utilities;
 using System.Xml.Serialization;
 using AlviVik.XAMLUtilities;
 

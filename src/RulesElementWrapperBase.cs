@@ -3,13 +3,6 @@ using AlviVik.XAMLUtilities;
 
 namespace RulesEngineCommon {
 	/// <summary>
-	/// Gives access to an optional extra element without making it part of the public surface.
-	/// </summary>
-	interface IRulesElementWrapper {
-		unsafe D20RulesEngine.RulesElement* ExtraInfoElement { get; }
-	}
-
-	/// <summary>
 	/// Wraps a single rules element found by its ID and concrete Type. The ID must be set before
 	/// initialization, because the element is looked up from it.
 	/// </summary>

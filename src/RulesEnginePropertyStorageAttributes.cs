@@ -3,8 +3,6 @@ using System;
 using System.Windows.Controls;
 using RulesEngineCommon;
 
-using AlviVik.Frameworks;
-using AlviVik.Frameworks.Utilities;
 using AlviVik.XAMLUtilities;
 
 namespace RulesEngineCommon

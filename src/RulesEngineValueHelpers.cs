@@ -7,8 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using AlviVik.XAMLUtilities;
-using AlviVik.Frameworks.Utilities;
-using AlviVik.Frameworks;
 
 namespace RulesEngineCommon
 {
