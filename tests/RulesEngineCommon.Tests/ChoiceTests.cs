@@ -13,6 +13,7 @@ namespace RulesEngineCommon.Tests
 
 		const string Character = @"
 <choice type='Feat' level='1'/>
+<choice type='Ability Focus' level='2'/>
 <choice type='Ability Increase' level='4'><option ref='ID_STR'/><option ref='ID_DEX'/></choice>
 <choice type='Companion Ability Increase' level='4'><option ref='ID_STR'/></choice>
 <choice type='Ability Increase' level='4'><option ref='ID_STR'/><option ref='ID_DEX'/></choice>

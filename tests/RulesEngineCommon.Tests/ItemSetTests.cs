@@ -27,6 +27,7 @@ namespace RulesEngineCommon.Tests
 			Assert.Equal ("2", set.SetCount);
 			Assert.Equal (new[] { true, false, true }, set.Benefits.Select (b => b.Qualifies));
 			Assert.Equal ("2: +1 to Stealth.", set.Benefits[0].Description);
+			Assert.Equal ("0: ", set.Benefits[2].Description);
 
 			ws.AddLoot (new CharLootID (ws, ws.FindRulesElement ("ID_MASK")), 1);
 			ws.AddLoot (new CharLootID (ws, ws.FindRulesElement ("ID_MASK"), ws.FindRulesElement ("ID_CLOAK")), 1);
