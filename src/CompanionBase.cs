@@ -44,7 +44,9 @@ namespace RulesEngineCommon
 
 		protected void OnPropertyChanged (string name)
 		{
-			PropertyChanged?.Invoke (this, new PropertyChangedEventArgs (name));
+			PropertyChangedEventHandler handler = PropertyChanged;
+			if (handler != null)
+				handler (this, new PropertyChangedEventArgs (name));
 		}
 
 		/// <summary>
@@ -52,7 +54,9 @@ namespace RulesEngineCommon
 		/// </summary>
 		public void Ping ()
 		{
-			selector?.Invoke (this);
+			dCompSelected handler = selector;
+			if (handler != null)
+				handler (this);
 		}
 	}
 
@@ -81,7 +85,9 @@ namespace RulesEngineCommon
 			protected set
 			{
 				_text = value;
-				PropertyChanged?.Invoke (this, new PropertyChangedEventArgs ("Text"));
+				PropertyChangedEventHandler handler = PropertyChanged;
+				if (handler != null)
+					handler (this, new PropertyChangedEventArgs ("Text"));
 			}
 		}
 

@@ -270,7 +270,8 @@ namespace AlviVik.XAMLUtilities
 
 		/// <summary>
 		/// A dependent with an update method recomputes itself, which sets it and so goes round
-		/// again; any other is notified, and its own dependents after it.
+		/// again; when its value came out the same, its own dependents are still invalidated. Any
+		/// other is notified, and its own dependents after it.
 		/// </summary>
 		void InvalidateDependents(object owner)
 		{
@@ -279,7 +280,10 @@ namespace AlviVik.XAMLUtilities
 				var data = PropertyUpdateData.GetPropertyUpdateData(owner.GetType(), dependent);
 				if (data.update != null)
 				{
+					object before = data.property.GetValue(owner, null);
 					Call(data.update, owner);
+					if (Equals(before, data.property.GetValue(owner, null)))
+						data.InvalidateDependents(owner);
 				}
 				else
 				{

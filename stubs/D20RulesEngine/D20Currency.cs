@@ -10,7 +10,7 @@ namespace D20RulesEngine
 	/// <summary>
 	/// Money in cp, sp, gp, pp and astral diamonds (ad): 1 sp = 10 cp, 1 gp = 10 sp, 1 pp = 100 gp,
 	/// 1 ad = 100 pp. Text: the non-zero coins, biggest first ("1 pp 12 gp 5 sp"), "0 gp" for none.
-	/// Compared and equal by total value.
+	/// Compared by total value; equal when each coin count is.
 	/// </summary>
 	public class D20Currency : INotifyPropertyChanged, IComparable
 	{
@@ -101,9 +101,9 @@ namespace D20RulesEngine
 
 		public bool IsLess(D20Currency other) => CompareTo(other) < 0;
 
-		public override bool Equals(object obj) => obj is D20Currency other && other.Total == Total;
+		public override bool Equals(object obj) => obj is D20Currency other && other.coins.SequenceEqual(coins);
 
-		public override int GetHashCode() => Total.GetHashCode();
+		public override int GetHashCode() => coins.Aggregate(17, (h, c) => h * 31 + c);
 
 		/// <summary>Reads "12 gp 5 sp" (a number with no unit is gp); null or empty is zero.</summary>
 		public void FromString(string text)

@@ -1,7 +1,8 @@
 // A plain stand-in for the D20RulesEngine workspace, written for this project: this file reads the
 // character file and answers about the character (D20Workspace.cs does the rules).
 //
-// THE CHARACTER FILE (LoadLight(path): false, with the character unchanged, when it can't be read):
+// THE CHARACTER FILE (LoadLight(path): false, with the character unchanged, when it can't be read or
+// its root is not <character>):
 //
 //   <character level="3" blankPortrait="false">
 //     <text name="Name">Ada</text>
@@ -61,7 +62,10 @@ namespace D20RulesEngine
 		{
 			try
 			{
-				ch = ReadCharacter(XDocument.Load(path).Root);
+				var root = XDocument.Load(path).Root;
+				if (root.Name != "character")
+					return false;
+				ch = ReadCharacter(root);
 				return true;
 			}
 			catch (Exception)

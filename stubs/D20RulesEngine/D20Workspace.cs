@@ -21,9 +21,10 @@
 // - <description>: the description (surrounding white space trimmed).
 // Fields the stand-in reads itself: "Price" (money as D20Currency reads it), "Weight", "Damage",
 // "Item Slot", "_AlternateSlot", "Magic Item Type" ("Armor", "Weapon", "Staff", "Holy Symbol",
-// "... Augment"), "_Implement" (set and not "false"/"0": an implement), "Group", "Weapon Category",
-// "Armor Category", "_Item_Set_ID", and on "Proficiency" elements "Proficient With" (comma-separated
-// ids, names, weapon or armor categories, groups).
+// "... Augment"; a magic item whose "Item Slot" is "Arms" and whose name contains "shield" is an Armor
+// one, an armor enchantment fitting armor), "_Implement" (set and not "false"/"0": an implement),
+// "Group", "Weapon Category", "Armor Category", "_Item_Set_ID", and on "Proficiency" elements
+// "Proficient With" (comma-separated ids, names, weapon or armor categories, groups).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,7 +93,10 @@ namespace D20RulesEngine
 			return Same(name, "type") ? e.Type.Name : "";
 		}
 
-		static bool IsMagicKind(Element e, string kind) => Same(Field(e, "Magic Item Type"), kind);
+		/// <summary>The "Magic Item Type"; "Armor" for a shield in the "Arms" slot, as LootHelpers takes it.</summary>
+		static string MagicKind(Element e) => Field(e, "Item Slot") == "Arms" && e.Name.ToLower().Contains("shield") ? "Armor" : Field(e, "Magic Item Type");
+
+		static bool IsMagicKind(Element e, string kind) => Same(MagicKind(e), kind);
 
 		bool Is(Element e, string type) => e != null && e.Type == TypeNamed(type);
 
@@ -190,7 +194,8 @@ namespace D20RulesEngine
 		/// <summary>A superior implement, or an element with the "_Implement" field set.</summary>
 		public bool IsImplement(RulesElement* element) => IsImplementElement(Elem(element));
 
-		/// <summary>A magic item whose "Magic Item Type" is Armor or Weapon, or that is an implement.</summary>
+		/// <summary>A magic item whose "Magic Item Type" is Armor (a shield in the "Arms" slot too) or Weapon,
+		/// or that is an implement.</summary>
 		public bool IsEnchantment(RulesElement* element) => IsEnchantmentElement(Elem(element));
 
 		/// <summary>Named "Holy Symbol", or of "Magic Item Type" "Holy Symbol".</summary>
@@ -206,7 +211,7 @@ namespace D20RulesEngine
 			if (en == null)
 				return true;
 			if (IsMagicKind(en, "Armor") || IsMagicKind(en, "Weapon"))
-				return Is(en, "Magic Item") && Is(b, Field(en, "Magic Item Type"));
+				return Is(en, "Magic Item") && Is(b, MagicKind(en));
 			return IsEnchantmentElement(en) && IsImplementElement(b);
 		}
 
