@@ -55,6 +55,8 @@ namespace RulesEngineCommon
             var enchant = Workspace.CharLootEnchant(Loot);
 			if (enchant != null) {
                 this.Enchantment = this.Owner.AllLoot.SingleOrDefault(l => l.Element == enchant);
+			} else {
+                this.Enchantment = null;
 			}
             this.Name = Workspace.CharLootName(Loot);
             // The enchantment takes precedence over the base item as the magic item.
@@ -105,7 +107,7 @@ namespace RulesEngineCommon
             // Shows total units, e.g. quantity 2 with a lot size of 10 displays "Name (20)".
             if (this.Quantity > 1 || (this.Item != null && this.Item.LotSize > 1))
             {
-                displayName = String.Format("{0} ({1})", displayName, Quantity * this.Item.LotSize);
+                displayName = String.Format("{0} ({1})", displayName, Quantity * (this.Item != null ? this.Item.LotSize : 1));
             }
             this.DisplayName = displayName;
         }

@@ -106,7 +106,7 @@ namespace RulesEngineCommon
             // choice adds it in its own constructor.
             if (this.IsTwoHanded && !weapon.HasProperty("versatile"))
             {
-                this.Description += " (used two-handed)";
+                this.Description = this.EquippedItem.Name + " (used two-handed)";
             }
         }
 

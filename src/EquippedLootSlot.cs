@@ -138,8 +138,7 @@ namespace RulesEngineCommon
 
         protected virtual void AddCandidate(CharacterLootItem item)
         {
-            if (IsItemCandidate(item))
-                CandidateItems.Add(CreateEquipDescription(item));
+            CandidateItems.Add(CreateEquipDescription(item));
         }
 
         public virtual unsafe EquipDescriptionBase CreateEquipDescription(CharacterLootItem item)

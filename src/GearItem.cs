@@ -36,8 +36,7 @@ namespace RulesEngineCommon
         protected override unsafe void InitializeCategoryMembership()
         {
             base.InitializeCategoryMembership();
-            // This comparison is case-sensitive, unlike the one in CategoryName.
-            if(Workspace.RulesElementBaseField( Element, "Category") == "AMMUNITION")
+            if(Workspace.RulesElementBaseField( Element, "Category").EqualsInvariant("AMMUNITION"))
             {
                 this.AddToCategory("ADVENTURING GEAR");
             }

@@ -395,7 +395,9 @@ namespace RulesEngineCommon
 				else
 				{
 					// Ye olde import
-					LootHelpers.CreateLootItem(this.Builder, loot).Owner = this;
+					var item = LootHelpers.CreateLootItem(this.Builder, loot);
+					if (item != null)
+						item.Owner = this;
 				}
 			}
 

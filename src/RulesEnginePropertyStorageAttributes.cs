@@ -121,7 +121,7 @@ namespace RulesEngineCommon
         protected override void UpdatePropertyValueInternal(IRulesEnginePropertyWrapper owner, object newValue)
         {
             // Stored with a null level argument, like the read above.
-            owner.Builder.Workspace.SetPerLevelString(Name ?? DeclaringProperty.Name, null, newValue.ToString());
+            owner.Builder.Workspace.SetPerLevelString(Name ?? DeclaringProperty.Name, null, Convert.ToString(newValue));
         }
     }
 }

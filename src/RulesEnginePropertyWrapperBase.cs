@@ -41,14 +41,17 @@ namespace RulesEngineCommon {
 
 		/// <summary>
 		/// Dirty tracking is held off while values are read from the engine, and the finally block
-		/// turns it back on even if an update throws.
+		/// turns it back on even if an update throws, unless an outer caller had it held off.
 		/// </summary>
 		public virtual void Update() {
-			SuspendDirty = true ;
+			var wasSuspended = SuspendDirty ;
+			if ( !wasSuspended )
+				SuspendDirty = true ;
 			try {
 				UpdateInternal() ;
 			} finally {
-				SuspendDirty = false ;
+				if ( !wasSuspended )
+					SuspendDirty = false ;
 			}
 		}
 

@@ -127,6 +127,9 @@ namespace RulesEngineCommon.Tests
 			stored.FromString (ws.GetPerLevelString ("Carried Money"));
 			Assert.Equal (new D20Currency { Gold = 7, Silver = 5 }, stored);
 			Assert.True (builder.IsDirty);
+
+			sheet.Money = null;
+			Assert.Equal ("", ws.GetPerLevelString ("Carried Money"));
 		}
 
 		[Fact]
