@@ -8,12 +8,10 @@ namespace Example
 {
 	/// <summary>
 	/// What the builder program hands the library: its workspace, dirty flag, update and info
-	/// viewer. Dirty tracking nests, as updates run inside one another.
+	/// viewer.
 	/// </summary>
 	class BuilderState : ICharacterBuilderState
 	{
-		int suspended;
-
 		public BuilderState (D20Workspace ws)
 		{
 			Workspace = ws;
@@ -24,11 +22,7 @@ namespace Example
 		public bool IsDirty { get; private set; }
 		public ICharacterBuilderState Builder => this;
 
-		public bool SuspendDirty
-		{
-			get { return suspended > 0; }
-			set { suspended += value ? 1 : -1; }
-		}
+		public bool SuspendDirty { get; set; }
 
 		public void MakeDirty () { IsDirty = true; }
 		public void Update () { Update (false, false); }

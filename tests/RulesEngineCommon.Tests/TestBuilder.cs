@@ -6,12 +6,10 @@ namespace RulesEngineCommon.Tests
 {
 	/// <summary>
 	/// The builder program's part, as the tests need it: the workspace, a dirty flag, a count of
-	/// full updates. Dirty tracking nests, as updates run inside one another.
+	/// full updates.
 	/// </summary>
 	class TestBuilder : ICharacterBuilderState
 	{
-		int suspended;
-
 		public TestBuilder (D20Workspace ws)
 		{
 			Workspace = ws;
@@ -23,11 +21,7 @@ namespace RulesEngineCommon.Tests
 		public int Updates { get; private set; }
 		public ICharacterBuilderState Builder => this;
 
-		public bool SuspendDirty
-		{
-			get { return suspended > 0; }
-			set { suspended += value ? 1 : -1; }
-		}
+		public bool SuspendDirty { get; set; }
 
 		public void MakeDirty () { IsDirty = true; }
 		public void Update () { Updates++; }
