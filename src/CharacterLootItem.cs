@@ -541,16 +541,16 @@ namespace RulesEngineCommon
         /// </summary>
         public unsafe void Remove(int number)
         {
-            var remaining = this.Workspace.CharLootEquip(this.Loot);
+            var equipped = this.Workspace.CharLootEquip(this.Loot);
             var targetEquiped = this.Workspace.CharLootCount(this.Loot) - number;
             var toRemove = 0;
-            if (remaining > targetEquiped)
+            if (equipped > targetEquiped)
             {	
-                toRemove = remaining - targetEquiped;
+                toRemove = equipped - targetEquiped;
             }
-            if (toRemove > remaining)
+            if (toRemove > equipped)
 	        {
-                toRemove = remaining;
+                toRemove = equipped;
             }
 
 			// Package items are removed through redistribution. number is then zeroed so AddLoot

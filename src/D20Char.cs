@@ -389,15 +389,15 @@ namespace RulesEngineCommon {
 		/// class is used.
 		/// </summary>
 		void UpdateThumbnail() {
-			BitmapImage path = null;
+			BitmapImage image = null;
 			if (CharacterPortrait != null) {
-				path = ImageHelpers.ImageFromUri(CharacterPortrait);
+				image = ImageHelpers.ImageFromUri(CharacterPortrait);
 			}
-			if (path == null) {
-				path = RulesEngineValueHelpers.GetImage(RulesEngineValueHelpers.GetDefaultPortraitName(Builder, Race, Class), !this.IsBackedByRulesEngine);
+			if (image == null) {
+				image = RulesEngineValueHelpers.GetImage(RulesEngineValueHelpers.GetDefaultPortraitName(Builder, Race, Class), !this.IsBackedByRulesEngine);
 			}
 
-			Image = path as BitmapImage;
+			Image = image;
 		}
 
 		[OwnedList, Lazy]

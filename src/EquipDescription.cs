@@ -123,8 +123,8 @@ namespace RulesEngineCommon
 			// the versatile two-handed choice.
 			if (slot is EquippedHandSlot)
 			{
-				var val = this is VersatileTwoHandEquipDescription;
-				Workspace.SetTextString("_INTERNAL_VersatileUsedTwoHanded", val ? "1" : "0");
+				var usedTwoHanded = this is VersatileTwoHandEquipDescription;
+				Workspace.SetTextString("_INTERNAL_VersatileUsedTwoHanded", usedTwoHanded ? "1" : "0");
 			}
 
             // When the slot name contains the item's _AlternateSlot value, the copy is equipped as

@@ -240,8 +240,8 @@ namespace RulesEngineCommon
 			base.InitializeInternal();
 			// The partner is found by name, excluding this slot, so both slots of a pair may share
 			// a name; it stays null when the partner is not a linked slot.
-			var slotNames = Owner.Builder.CharacterData.GearPageData.GetLootSlots(OtherSlotName);
-			OtherSlot = slotNames.Except(new[] { this }).FirstOrDefault() as DependentEquippedLootSlot;
+			var slots = Owner.Builder.CharacterData.GearPageData.GetLootSlots(OtherSlotName);
+			OtherSlot = slots.Except(new[] { this }).FirstOrDefault() as DependentEquippedLootSlot;
 		}
 
 		public string OtherSlotName

@@ -105,13 +105,13 @@ namespace RulesEngineCommon
                 if (this.view == null)
                 {
                     this.view = this.CreateGridView();
-                    var view = ItemsView;
+                    var itemsView = ItemsView;
                     var gv = this.view as GridView;
                     // Sorting is hooked up only once per GridView, even when the same view is met
                     // again.
                     if (gv != null && !SortableListViewResources.GetIsSortInitialized(gv))
                     {
-                        SortableListViewResources.InitializeView(gv, view);
+                        SortableListViewResources.InitializeView(gv, itemsView);
                     }
                 }
                 return this.view;

@@ -45,13 +45,13 @@ namespace RulesEngineCommon
             }
 			else if (type == workspace.StockTypeMagicItem())
 			{
-				var hautMagicItem = workspace.RulesElementBaseField(loot, "Magic Item Type").ToLower();
+				var magicItemType = workspace.RulesElementBaseField(loot, "Magic Item Type").ToLower();
 				// Shields in the arms slot are treated as armor so they become enchantment items.
 				if ((workspace.RulesElementBaseField(loot, "Item Slot") == "Arms") && (workspace.RulesElementName(loot).ToLower().Contains("shield")))
 				{
-					hautMagicItem = "armor";
+					magicItemType = "armor";
 				}
-				if (hautMagicItem == "armor" || hautMagicItem == "weapon")
+				if (magicItemType == "armor" || magicItemType == "weapon")
 					return new EnchantmentItem(loot);
                 else if (workspace.IsImplement(loot)) 
                     return new EnchantmentItem(loot);
