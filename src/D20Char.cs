@@ -65,8 +65,7 @@ namespace RulesEngineCommon {
 
 			Name = Builder.Workspace.GetTextString("Name");
 
-			var charPortrait = "";
-			charPortrait = Builder.Workspace.GetTextString("Character Portrait");
+			var charPortrait = Builder.Workspace.GetTextString("Character Portrait");
 			// An empty portrait falls back to the default portrait setting.
 			if (charPortrait == "") {
 				charPortrait = Builder.Workspace.GetTextString("Default Portrait");

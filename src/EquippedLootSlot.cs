@@ -26,8 +26,7 @@ namespace RulesEngineCommon
 					yield return mEquip;
 				else
 				{
-					var mSlot = i as MultiEquippedLootSlot;
-					var otherOwner = mSlot as IEquippedLootSlotOwner;
+					var otherOwner = i as MultiEquippedLootSlot;
 
 					if (otherOwner != null)
 						foreach (var _slot in otherOwner.GetLootSlots())
@@ -146,7 +145,7 @@ namespace RulesEngineCommon
             if (Workspace.IsStaff(item.Loot))
                 return new StaffAsImplEquipDescription(item) {Owner = Owner };
             else
-                return new EquipDescription(item) {Owner = Owner }; ;
+                return new EquipDescription(item) {Owner = Owner };
         }
 
         /// <summary>

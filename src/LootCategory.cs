@@ -119,7 +119,7 @@ namespace RulesEngineCommon
         }
 
         /// <summary>
-        /// Override this function in order to create a gridview from from this loot type.
+        /// Override this function in order to create a gridview from this loot type.
         /// </summary>
         protected virtual ViewBase CreateGridView()
         {

@@ -60,8 +60,7 @@ namespace RulesEngineCommon
 			}
 			else if (type == workspace.StockTypeRitual())
 			{
-                var ritual = new RitualItem(loot);
-                return ritual;
+                return new RitualItem(loot);
 			}
 			else if (type == workspace.StockTypeRitualScroll())
 				return new MagicItem(loot);

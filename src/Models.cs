@@ -163,7 +163,7 @@ namespace RulesEngineCommon {
         public int CompareTo(object other) {
             // The other object must be a SetItemName with a non-null Name, and this Name must also
             // be non-null. Names are compared with culture-sensitive string ordering.
-            return Name.CompareTo(((other as SetItemName)).Name);
+            return Name.CompareTo((other as SetItemName).Name);
         }
 
         public string Name { get; set; }

@@ -111,9 +111,7 @@ namespace RulesEngineCommon
                 // A portrait the user stored on the character is tried first, before any class or
                 // race default.
                 string portraitname = builder.Workspace.GetTextString("Character Portrait");
-                BitmapImage image = new BitmapImage();
-
-                image = ImageHelpers.ImageFromUri(portraitname);
+                BitmapImage image = ImageHelpers.ImageFromUri(portraitname);
                 if (image != null)
                     return image;
 
